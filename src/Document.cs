@@ -5,8 +5,6 @@ using System.Runtime.Serialization;
 using System.Data;
 using System.Security.Cryptography;
 using BJ.DB;
-using BJ.objectManipulation;
-using BJ.objects;
 
 namespace Alnolin.DMS.Core
 {

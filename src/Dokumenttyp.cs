@@ -4,8 +4,8 @@ namespace Alnolin.DMS.Core
 {
     /// <summary>
     /// Each member is a distinct power of two, so kinds combine with | and are tested with HasFlag
-    /// or &amp;. There is no zero member, so a value of 0 means no kind. The largest, 67108864, is
-    /// bit 26, leaving bits 27 to 30 of the int free for new kinds.
+    /// or &amp;. There is no zero member, so a value of 0 means no kind. The largest, 134217728, is
+    /// bit 27, leaving bits 28 to 30 of the int free for new kinds.
     /// </summary>
     [Flags]
     public enum Dokumenttyp
@@ -37,10 +37,14 @@ namespace Alnolin.DMS.Core
         REGULIERUNGSBOGEN                 = 16777216,
         VERSORGUNGSORDNUNG                = 33554432,
         /// <summary>
-        /// New members must take the next unused power of two, 134217728; a value shared with an
+        /// New members must take the next unused power of two, 268435456; a value shared with an
         /// existing member would make the two kinds indistinguishable.
         /// </summary>
-        SPEZIALANALYSE                    = 67108864
+        SPEZIALANALYSE                    = 67108864,
+        /// <summary>
+        /// Der Standardtyp einer Relation, <see cref="BaseDetail.Typ"/>.
+        /// </summary>
+        Uninteressant                     = 134217728
 
     }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using BJ.DB;
-using BJ.objects;
+using BJ;
 
 namespace Alnolin.DMS.Core
 {
