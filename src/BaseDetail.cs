@@ -142,10 +142,7 @@ public abstract class BaseDetail : IDetail, ICloneable
 	/// <summary>
 	/// Generische Funktion zum Löschen einer Relation per Schlüsselwert
 	/// </summary>
-	public static void Delete(decimal ID)
-	{
-
-	}
+	public static void Delete(decimal ID) => DetailBase.Delete(ID);
 
 	/// <inheritdoc />
 	public abstract object Clone();

@@ -140,13 +140,17 @@ public class DetailsLoader : BaseLoader
             // Column 0 holds relation IDs and column 1 holds the target IDs.
             var ids_ = d.AsList<decimal>(false).ToArray();
             var ptrs_ = d.AsList<decimal>(1, false).ToArray();
-			
-            // The relation rows are deleted before their targets.
+			// The removed details are loaded as this loader's own kind while their rows still exist.
+			var zombies = Load(doc).Where(z => ids_.Contains(z.ID)).ToList();
+
+            // The relation rows are deleted before their targets, and as in Delete(Document) a
+            // target goes only when no other document uses it.
             if (ids_.Length > 0)
                 using (var Conn = Documents.GetConnectionS())
                     Conn.Execute($"DELETE FROM DMS_Relation WHERE ID IN ({ids_.Concatenate(",")})");
-			foreach (var l in ptrs_)
-				DetailBase.CreateDetail(l).Delete();
+			foreach (var z in zombies)
+				if (!z.Alienated(doc.DocumentID))
+					z.Delete();
 		}
 	}
 
@@ -157,7 +161,15 @@ public class DetailsLoader : BaseLoader
 
 		foreach (var det in details)
 		{
-			var cmd = "UPDATE DMS_Relation SET ";
+			var cmd = "UPDATE DMS_Relation SET Bezeichnung=@Bezeichnung, Beschreibung=@B, GelesenAm=@G, Dokumenttyp=@T, Updatedatum=@U WHERE ID=@ID";
+			using (var Conn = GetConnection())
+				Conn.ExecuteNonQuery(cmd,
+					"@Bezeichnung", det.Bezeichnung,
+					"@B", det.Beschreibung,
+					"@G", det.GelesenAm,
+					"@T", det.Typ,
+					"@U", det.UpdateDatum = DateTime.Now,
+					"@ID", det.ID);
 		}
 	}
 }

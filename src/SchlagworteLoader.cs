@@ -84,6 +84,8 @@ namespace Alnolin.DMS.Core
             {
                 Schlagwort F = new Schlagwort();
                 F.LoadRow(dr);
+                F.Text = dr.Get<string>("Schlagwort");
+                F.Pointer = dr.Get<decimal>("Pointer");
 
                 schlagwortList.Add(F);
             }

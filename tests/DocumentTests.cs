@@ -12,9 +12,7 @@ public class DocumentTests
 	public void ReConnectMovesLoadersAndDetailsToTheNewConnection()
 	{
 		var doc = Database.NewDocument(new SchlagworteLoader());
-		var keyword = (Schlagwort)new SchlagworteLoader().CreateDetail();
-		keyword.Text = "Verbindung";
-		doc.AddDetailRef(keyword);
+		doc.AddDetailRef(Database.Keyword("Verbindung"));
 		int opened = 0;
 		doc.ReConnect(() => { opened++; return new StandInConnection(); });
 
