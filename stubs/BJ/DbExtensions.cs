@@ -95,14 +95,14 @@ public static class DbExtensions
 	/// <summary>
 	/// The first column as a list.
 	/// </summary>
-	/// <param name="distinct">Every caller passes false: the values come as they are.</param>
-	public static List<T> AsList<T>(this DataTable table, bool distinct) => table.AsList<T>(0, distinct);
+	/// <param name="option">What true asks for is not known from the calls: every caller passes false, and the values come as they are.</param>
+	public static List<T> AsList<T>(this DataTable table, bool option) => table.AsList<T>(0, option);
 
 	/// <summary>
 	/// One column as a list.
 	/// </summary>
-	/// <param name="distinct">Every caller passes false: the values come as they are.</param>
-	public static List<T> AsList<T>(this DataTable table, int column, bool distinct) =>
+	/// <param name="option">What true asks for is not known from the calls: every caller passes false, and the values come as they are.</param>
+	public static List<T> AsList<T>(this DataTable table, int column, bool option) =>
 		table.Rows.Cast<DataRow>().Select(r => DataRowExtensions.ConvertTo<T>(r[column])).ToList();
 
 	/// <summary>
