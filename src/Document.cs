@@ -152,7 +152,7 @@ namespace Alnolin.DMS.Core
             {
                 // Every read computes a new hash over the full content, which may trigger the lazy
                 // database load; a null content makes ComputeHash throw.
-                SHA512Managed sha512Managed = new SHA512Managed();
+                using SHA512Managed sha512Managed = new SHA512Managed();
 
                 return sha512Managed.ComputeHash(this.Content);
             }
@@ -274,22 +274,22 @@ namespace Alnolin.DMS.Core
             {
                 // Every key is cast to BaseLoader, so a loader of another IDetailsLoader type
                 // throws InvalidCastException; SingleOrDefault throws when one loader holds two
-                // details with the same pointer.
+                // details with the same pointer. The first loader that holds the pointer answers.
                 return (from ldr in this.Details.Keys
                         where ((BaseLoader)ldr).Handles(RelationsArt)
-                        select this.Details[ldr].SingleOrDefault(d => d is DetailBase && ((DetailBase)d).Pointer == Pointer) as DetailBase).FirstOrDefault();
+                        select this.Details[ldr].SingleOrDefault(d => d is DetailBase && ((DetailBase)d).Pointer == Pointer) as DetailBase).FirstOrDefault(d => d != null);
             }
             set
             {
-                // The existing detail with this pointer is replaced; the new value is added
-                // through AddDetailRef, which places it in every loader that handles it.
+                // The existing detail with this pointer is replaced in each loader; the new value
+                // is then added once through AddDetailRef, which places it in every loader that handles it.
                 foreach (BaseLoader ldr in this.Details.Keys.Where(loader => ((BaseLoader)loader).Handles(RelationsArt)))
                 {
                     DetailBase detailBase = this.Details[ldr].SingleOrDefault(d => d is DetailBase && ((DetailBase)d).Pointer == Pointer) as DetailBase;
                     if (detailBase != null)
                         this.Details[ldr].Remove(detailBase);
-                    this.AddDetailRef(new DetailBase[1] { value });
                 }
+                this.AddDetailRef(new DetailBase[1] { value });
             }
         }
 

@@ -24,7 +24,7 @@ public class Schlagwort : DetailBase
 		// Deletion is by text, so every keyword row with the same text is removed.
 		var cmd = "DELETE FROM DMS_Schlagwort WHERE Schlagwort=@SWort";
 		using (var Conn = GetConnection())
-			using (var Delete = Conn.CreateCommand(cmd, "@SWort", Text))
+			using (var Delete = Conn.CreateCommand(cmd, "@SWort", StoredText))
 				Delete.ExecuteNonQuery();
 	}
 
@@ -34,7 +34,7 @@ public class Schlagwort : DetailBase
 		var cmd = $"SELECT ID FROM DMS_Schlagwort WHERE Schlagwort=@Schlagwort";
 		using (var Conn = GetConnection())
 		{
-			using (var Sel = Conn.CreateCommand(cmd, "@Schlagwort", Text))
+			using (var Sel = Conn.CreateCommand(cmd, "@Schlagwort", StoredText))
 			{
 				var Result = Sel.ExecuteScalar();
 				return Result != null && !DBNull.Value.Equals(Result);
@@ -48,7 +48,7 @@ public class Schlagwort : DetailBase
 		string cmd = $"SELECT * FROM DMS_Relation r, DMS_Schlagwort s WHERE Relation='Schlagwort' AND r.Dokument=@DID AND s.ID=r.Pointer AND s.Schlagwort=@Schlagwort";
 		using (var Conn = GetConnection())
 		{
-			using (var Sel = Conn.CreateCommand(cmd, "@DID", DocumentID, "@Schlagwort", Text))
+			using (var Sel = Conn.CreateCommand(cmd, "@DID", DocumentID, "@Schlagwort", StoredText))
 			{
 				var Result = Sel.ExecuteScalar();
 				return Result != null && !DBNull.Value.Equals(Result);
@@ -62,7 +62,7 @@ public class Schlagwort : DetailBase
 		string cmd = $"SELECT COUNT(*) FROM DMS_Relation r, DMS_Schlagwort s WHERE Relation='Schlagwort' AND r.Dokument<>@DID AND s.ID=r.Pointer AND s.Schlagwort=@SWort";
 		using (var Conn = GetConnection())
 		{
-			using (var Sel = Conn.CreateCommand(cmd, "@SWort", Text, "@DID", InterestedDocument))
+			using (var Sel = Conn.CreateCommand(cmd, "@SWort", StoredText, "@DID", InterestedDocument))
 			{
 				var Result = Sel.ExecuteScalar();
 				if (Result != null && !DBNull.Value.Equals(Result))
@@ -92,7 +92,7 @@ public class Schlagwort : DetailBase
 "SELECT @DID, 'Schlagwort', ID, @Bezeichnung, @B, @A, @G, @T FROM DMS_Schlagwort WHERE Schlagwort=@Schlagwort";
 		using (var Conn = GetConnection())
 			ID = (decimal)Conn.ExecuteEx(cmd,
-				"@Schlagwort", Text,
+				"@Schlagwort", StoredText,
 				"@DID", DocumentID,
 				"@Bezeichnung", Bezeichnung,
 				"@B", Beschreibung,
@@ -107,4 +107,9 @@ public class Schlagwort : DetailBase
 	/// Das im Dokument vergebene Schlagwort
 	/// </summary>
 	public string Text;
+
+	/// <summary>
+	/// Der Text, wie ihn <see cref="Add"/> speichert: höchstens 50 Zeichen.
+	/// </summary>
+	string StoredText => Text != null && Text.Length > 50 ? Text.Substring(0, 50) : Text;
 }

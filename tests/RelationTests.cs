@@ -95,6 +95,20 @@ public class RelationTests
 	}
 
 	[Fact]
+	public void TheIndexerFindsAndReplacesADetailInAnyLoaderOfItsType()
+	{
+		var second = new DetailsLoader("Kunde", "KUNDE");
+		var doc = Database.NewDocument(new DetailsLoader("Kunde", "KUNDE"), second);
+		doc.Details[second].Add(new DetailBase(7, "KUNDE", "Kunde"));
+		Assert.NotNull(doc["KUNDE", 7]);
+
+		var replacement = new DetailBase(7, "KUNDE", "Kunde");
+		doc["KUNDE", 7] = replacement;
+		Assert.Same(replacement, doc["KUNDE", 7]);
+		Assert.All(doc.Details.Values, list => Assert.Same(replacement, Assert.Single(list)));
+	}
+
+	[Fact]
 	public void DeletingOneRelationKeepsTheOthers()
 	{
 		decimal a = Database.NewKunde(), b = Database.NewKunde(), c = Database.NewKunde();
