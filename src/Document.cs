@@ -69,8 +69,7 @@ namespace Alnolin.DMS.Core
             {
                 // -1 marks a document that has not been saved or loaded yet; reading the ID in
                 // that state throws instead of returning a placeholder.
-                decimal num = decimal.MinusOne;
-                if (num.Equals(this._DocumentID))
+                if (this._DocumentID == decimal.MinusOne)
                     throw new ApplicationException("Die DokumentenID ist nicht verfügbar!");
                 else
                     return _DocumentID;
@@ -201,9 +200,8 @@ namespace Alnolin.DMS.Core
             // Only positive IDs load from the database; 0 and -1 leave an empty, unsaved document.
             if (this._DocumentID > 0)
             {
-                Documents documents = new Documents();
                 // This constructor always loads the content along with the metadata.
-                documents.LoadDocument(this, true);
+                new Documents().LoadDocument(this, true);
             }
         }
 
@@ -224,10 +222,9 @@ namespace Alnolin.DMS.Core
             this._DocumentID = DocumentID;
             if (this._DocumentID > 0)
             {
-                Documents documents = new Documents();
                 // With IncludeContent false the content stays null and is fetched later by the
                 // Content getter.
-                documents.LoadDocument(this, IncludeContent);
+                new Documents().LoadDocument(this, IncludeContent);
             }
         }
 
@@ -236,8 +233,7 @@ namespace Alnolin.DMS.Core
         /// </summary>
         public void Save()
         {
-            Documents documents = new Documents();
-            documents.SaveDocument(this);
+            new Documents().SaveDocument(this);
         }
         #region Details
         /*  Die Methoden hier greifen auf die Methoden im DetailLoader zu.
@@ -277,7 +273,7 @@ namespace Alnolin.DMS.Core
                 // details with the same pointer. The first loader that holds the pointer answers.
                 return (from ldr in this.Details.Keys
                         where ((BaseLoader)ldr).Handles(RelationsArt)
-                        select this.Details[ldr].SingleOrDefault(d => d is DetailBase && ((DetailBase)d).Pointer == Pointer) as DetailBase).FirstOrDefault(d => d != null);
+                        select this.Details[ldr].SingleOrDefault(d => d is DetailBase db && db.Pointer == Pointer) as DetailBase).FirstOrDefault(d => d != null);
             }
             set
             {
@@ -285,11 +281,11 @@ namespace Alnolin.DMS.Core
                 // is then added once through AddDetailRef, which places it in every loader that handles it.
                 foreach (BaseLoader ldr in this.Details.Keys.Where(loader => ((BaseLoader)loader).Handles(RelationsArt)))
                 {
-                    DetailBase detailBase = this.Details[ldr].SingleOrDefault(d => d is DetailBase && ((DetailBase)d).Pointer == Pointer) as DetailBase;
+                    DetailBase detailBase = this.Details[ldr].SingleOrDefault(d => d is DetailBase db && db.Pointer == Pointer) as DetailBase;
                     if (detailBase != null)
                         this.Details[ldr].Remove(detailBase);
                 }
-                this.AddDetailRef(new DetailBase[1] { value });
+                this.AddDetailRef(value);
             }
         }
 
