@@ -51,8 +51,8 @@ public abstract class BaseLoader : IDetailsLoader
 			det.RelationsArt = RelationsArt;
 			det.LoadRow(r);
 			// Only DetailBase instances get the host document.
-			if (det is DetailBase)
-				(det as DetailBase).Host = doc;
+			if (det is DetailBase detailBase)
+				detailBase.Host = doc;
 			Result.Add(det);
 		}
 
@@ -68,7 +68,6 @@ public abstract class BaseLoader : IDetailsLoader
 	/// </remarks>
 	public virtual void Save(Document doc) 
     {
-		string cmd = "";
 	}
 
     /// <summary>

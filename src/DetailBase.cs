@@ -184,9 +184,7 @@ public class DetailBase : BaseDetail
 	/// <inheritdoc />
 	public override object Clone()
     {
-		var Clone = new DetailBase(this);
-
-		return Clone;
+		return new DetailBase(this);
 	}
 	/// <summary>
 	/// Lädt das Dokument, in welchem sich das Detail befindet.
@@ -214,11 +212,9 @@ public class DetailBase : BaseDetail
 			var l = new DetailsLoader(d[2].ToString(), d[1].ToString());
 			// The caller's loaders come first and the loader for this detail's own relation is
 			// appended last.
-			var l_extension = additionalLoaders.ToList();
-			l_extension.Add(l);
-			var Result = new Document((decimal)d[0], IncludeContent, l_extension.ToArray());
-
-			return Result;
+			var loaders = additionalLoaders.ToList();
+			loaders.Add(l);
+			return new Document((decimal)d[0], IncludeContent, loaders.ToArray());
 		}
 	}
 
@@ -226,10 +222,10 @@ public class DetailBase : BaseDetail
 	public static new void Delete(decimal DetailID)
 	{
 		// Deletion goes through the owning document, and Save then writes the change.
-		var d = LoadDocument(DetailID);
-		var x = d[DetailID];
-		d.DeleteDetail(x.Pointer, x.RelationsArt);
-		d.Save();
+		var doc = LoadDocument(DetailID);
+		var detail = doc[DetailID];
+		doc.DeleteDetail(detail.Pointer, detail.RelationsArt);
+		doc.Save();
 	}
 
 	/// <summary>
@@ -268,9 +264,7 @@ public class DetailBase : BaseDetail
 			var Ids = d.AsList<decimal>(false);
 
 			// Select is lazy, so the per-ID queries run at ToList.
-			var x = Ids.Select(id => new DetailBase(id, LoadHost));
-
-			return x.ToList();
+			return Ids.Select(id => new DetailBase(id, LoadHost)).ToList();
 		}
 	}
 

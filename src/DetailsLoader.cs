@@ -127,7 +127,6 @@ public class DetailsLoader : BaseLoader
 		// is no NOT IN clause, so all of the document's relations of this type count as zombies.
 		var details = doc.Details[this].OfType<DetailBase>().ToArray();
 		var ids = details.Select(e => e.ID).ToArray();
-		var ptrs = details.Select(e => e.Pointer).ToArray();
 
 		if (ids.Length == doc.Details[this].Count)
 		{
@@ -138,16 +137,15 @@ public class DetailsLoader : BaseLoader
 			using (var Conn = Documents.GetConnectionS())
 				d = Conn.FillEx(cmd, "@DID", doc.DocumentID, "@R", RelationsArt);
             // Column 0 holds relation IDs and column 1 holds the target IDs.
-            var ids_ = d.AsList<decimal>(false).ToArray();
-            var ptrs_ = d.AsList<decimal>(1, false).ToArray();
+            var zombieIds = d.AsList<decimal>(false).ToArray();
 			// The removed details are loaded as this loader's own kind while their rows still exist.
-			var zombies = Load(doc).Where(z => ids_.Contains(z.ID)).ToList();
+			var zombies = Load(doc).Where(z => zombieIds.Contains(z.ID)).ToList();
 
             // The relation rows are deleted before their targets, and as in Delete(Document) a
             // target goes only when no other document uses it.
-            if (ids_.Length > 0)
+            if (zombieIds.Length > 0)
                 using (var Conn = Documents.GetConnectionS())
-                    Conn.Execute($"DELETE FROM DMS_Relation WHERE ID IN ({ids_.Concatenate(",")})");
+                    Conn.Execute($"DELETE FROM DMS_Relation WHERE ID IN ({zombieIds.Concatenate(",")})");
 			foreach (var z in zombies)
 				if (!z.Alienated(doc.DocumentID))
 					z.Delete();

@@ -96,14 +96,8 @@ public static class DbExtensions
 	/// The first column as a list.
 	/// </summary>
 	/// <param name="option">What true asks for is not known from the calls: every caller passes false, and the values come as they are.</param>
-	public static List<T> AsList<T>(this DataTable table, bool option) => table.AsList<T>(0, option);
-
-	/// <summary>
-	/// One column as a list.
-	/// </summary>
-	/// <param name="option">What true asks for is not known from the calls: every caller passes false, and the values come as they are.</param>
-	public static List<T> AsList<T>(this DataTable table, int column, bool option) =>
-		table.Rows.Cast<DataRow>().Select(r => DataRowExtensions.ConvertTo<T>(r[column])).ToList();
+	public static List<T> AsList<T>(this DataTable table, bool option) =>
+		table.Rows.Cast<DataRow>().Select(r => DataRowExtensions.ConvertTo<T>(r[0])).ToList();
 
 	/// <summary>
 	/// Column 0 as keys, column 1 as values.
