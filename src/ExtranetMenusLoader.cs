@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using BJ;
 using BJ.DB;
 
@@ -34,14 +35,14 @@ public class ExtranetMenusLoader : DetailsLoader
 
 		var cmd = $"SELECT em.Extranet, em.Menue, r.ID FROM DMS_Relation r INNER JOIN ExtranetMenue em ON em.ID=r.Pointer WHERE r.Relation='DOKMENUE'" +
 			$" AND r.Pointer=em.ID AND r.Dokument=@DID";
-		System.Data.DataTable Table;
+		DataTable Table;
 		using (var Conn = GetConnection())
 			Table = Conn.Fill(cmd, "@DID", doc.DocumentID);
 
 		// Equals compares the decimal ID with the boxed column value, so it matches only when the
 		// column is decimal.
-		foreach (System.Data.DataRow r in Table.Rows)
-			Result.FindAll(d => (d as ExtranetMenu).ID.Equals(r["ID"])).ForEach(d => {
+		foreach (DataRow r in Table.Rows)
+			Result.FindAll(d => d.ID.Equals(r["ID"])).ForEach(d => {
 				(d as ExtranetMenu).Extranet = Convert.ToDecimal(r["Extranet"]);
 				(d as ExtranetMenu).Menu = Convert.ToDecimal(r["Menue"]);
 				});

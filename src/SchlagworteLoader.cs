@@ -28,7 +28,7 @@ namespace Alnolin.DMS.Core
 
         public override List<IDetail> Load(Document doc)
         {
-            List<Schlagwort> list = base.Load(doc).Cast<Schlagwort>().ToList<Schlagwort>();
+            List<Schlagwort> list = base.Load(doc).Cast<Schlagwort>().ToList();
             // The extra query is skipped when the base loader returned no relations.
             if (list.Count > 0)
             {
@@ -53,7 +53,7 @@ namespace Alnolin.DMS.Core
                 }
             }
 
-            return list.Cast<IDetail>().ToList<IDetail>();
+            return list.Cast<IDetail>().ToList();
         }
 
         /// <summary>
@@ -82,12 +82,12 @@ namespace Alnolin.DMS.Core
             DataTable dt = Connection.Fill(SQL, "@a", Suchtext);
             foreach (DataRow dr in dt.Rows)
             {
-                Schlagwort F = new Schlagwort();
-                F.LoadRow(dr);
-                F.Text = dr.Get<string>("Schlagwort");
-                F.Pointer = dr.Get<decimal>("Pointer");
+                Schlagwort schlagwort = new Schlagwort();
+                schlagwort.LoadRow(dr);
+                schlagwort.Text = dr.Get<string>("Schlagwort");
+                schlagwort.Pointer = dr.Get<decimal>("Pointer");
 
-                schlagwortList.Add(F);
+                schlagwortList.Add(schlagwort);
             }
             return schlagwortList;
         }
